@@ -409,6 +409,10 @@ namespace Ixtelin.Synapse3.NoraViewModel
         private void DeleteProfile(object obj)
         {
             var profileToBeDeleted = SelectedProfile;
+            if (profileToBeDeleted == null)
+            {
+                return;
+            }
             bool success = profileControllerClient.Delete(profileToBeDeleted.DeviceProfile);
             if (!success)
             {
@@ -431,7 +435,7 @@ namespace Ixtelin.Synapse3.NoraViewModel
 
         private void DuplicateProfile(object obj)
         {
-            var profileToBeDuplicated = SelectedProfile.DeviceProfile;
+            var profileToBeDuplicated = SelectedProfile?.DeviceProfile;
             if (profileToBeDuplicated == null)
             {
                 return;
@@ -459,23 +463,26 @@ namespace Ixtelin.Synapse3.NoraViewModel
             // The command parameter must be the new name as a string; a null parameter throws
             // here.
             string newName = (obj as string).Trim();
-            // Escape cancels the edit, and a name already in use is rejected with an exact,
-            // case-sensitive match. IsEscapeKey is cleared on every exit so the next edit starts
-            // fresh.
-            if (String.IsNullOrEmpty(newName) || IsEscapeKey || GetProfileList.FirstOrDefault(p => p.DeviceProfile.Name.Equals(newName)) != null)
+            // Escape cancels the edit, a name already in use is rejected with an exact,
+            // case-sensitive match, and nothing is renamed without a selected profile. IsEscapeKey
+            // is cleared on every exit so the next edit starts fresh.
+            if (String.IsNullOrEmpty(newName) || IsEscapeKey || SelectedProfile == null || GetProfileList.FirstOrDefault(p => p.DeviceProfile.Name.Equals(newName)) != null)
             {
                 IsEscapeKey = false;
                 return;
             }
 
             var profileToBeRenamed = SelectedProfile;
-            // Both names are changed before the device call, so when Rename fails the in-memory
-            // name is still the new one.
+            // Both names are changed before the device call, and put back when Rename fails, so
+            // the list keeps the name the device has.
+            var oldName = profileToBeRenamed.DeviceProfile.Name;
             profileToBeRenamed.DeviceProfile.Name = newName;
             profileToBeRenamed.ProfileNameLocal = newName;
             bool success = profileControllerClient.Rename(profileToBeRenamed.DeviceProfile);
             if (!success)
             {
+                profileToBeRenamed.DeviceProfile.Name = oldName;
+                profileToBeRenamed.ProfileNameLocal = oldName;
                 return;
             }
             GetProfileList = new ObservableCollection<NoraProfileModel>(GetProfileList.OrderBy(o => o.ProfileNameLocal).ToList());
@@ -493,9 +500,17 @@ namespace Ixtelin.Synapse3.NoraViewModel
             // through the WPF dispatcher.
             Application.Current.Dispatcher.Invoke(() =>
             {
-                // An unknown id sets SelectedProfile to null. A known id sets it again, which
-                // sends the profile back to the device through Set.
-                SelectedProfile = GetProfileList.FirstOrDefault(t => t.DeviceProfile.ProfileId == guid);
+                // Only a change to a listed profile of the current device is shown. The device has
+                // made it active already, so it is selected without being sent back through Set.
+                var changedProfile = GetProfileList.FirstOrDefault(t => t.DeviceProfile.ProfileId == guid);
+                if (device.Handle != ((Device)ApplicationSetting.GetApplicationSettingInstance().CurrentDevice).Handle || changedProfile == null)
+                {
+                    return;
+                }
+                selectedProfile = changedProfile;
+                OnPropertyChanged<NoraProfileModel>("SelectedProfile");
+                ApplicationSetting._instance.ActiveProfile = selectedProfile.DeviceProfile;
+                LoadControlsForSelectedTab();
             });
         }
 

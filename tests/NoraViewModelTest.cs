@@ -145,6 +145,21 @@ namespace NoraViewModelTests
         }
 
         [Fact]
+        public void DeleteDuplicateAndRenameDoNothingWhenTheActiveProfileIsNotListed()
+        {
+            var device = new Device { Handle = 12, Product_ID = 3873 };
+            service.Delete(service.GetActiveProfileByDeviceHandle(device.Handle));
+            var viewModel = Open(device, 0, "Music");
+
+            viewModel.DeleteProfileCommand.Execute(null);
+            viewModel.DuplicateProfileCommand.Execute(null);
+            viewModel.EditProfileCommand.Execute("Zen");
+
+            Assert.Null(viewModel.SelectedProfile);
+            Assert.Equal(new[] { "Music" }, service.GetProfilesByDeviceHandle(device.Handle).Select(p => p.Name));
+        }
+
+        [Fact]
         public void ReloadListsNewDeviceProfilesOnceExceptInBasicMode()
         {
             var device = new Device { Handle = 10, Product_ID = 3873 };
