@@ -27,7 +27,7 @@ namespace Ixtelin.Synapse3.NoraViewModel
         private SurroundSoundMessageVM surroundSoundMessageDataContext;
         private BrightnessViewModel brightnessDataContext;
         private LightingModel lightingDataContext;
-        private NoraModel NoraModel;
+        private NoraModel model;
         private NoraProfileModel selectedProfile;
         private ObservableCollection<NoraProfileModel> getProfileList = new ObservableCollection<NoraProfileModel>();
         private string productImageSourcePath = "pack://application:,,,/Ixtelin.Synapse3_3873_0.Resources;component/Images/3873_0_0.png";
@@ -101,11 +101,11 @@ namespace Ixtelin.Synapse3.NoraViewModel
         {
             get
             {
-                return NoraModel;
+                return model;
             }
             set
             {
-                NoraModel = value;
+                model = value;
                 OnPropertyChanged<NoraModel>("Model");
             }
         }
@@ -191,7 +191,7 @@ namespace Ixtelin.Synapse3.NoraViewModel
             // DeviceEventsClient is a shared instance, so these handlers keep this view model
             // reachable until Unloaded detaches them.
             deviceEventsClient.OnProfileChanged += DeviceEventsClient_OnProfileChanged;
-            deviceEventsClient.OnEventResetOnboardMemChanged += Dec_OnEventResetOnboardMemChanged;
+            deviceEventsClient.OnEventResetOnboardMemChanged += DeviceEventsClient_OnEventResetOnboardMemChanged;
         }
 
         private void InitializeCommands()
@@ -312,7 +312,7 @@ namespace Ixtelin.Synapse3.NoraViewModel
             var device = ApplicationSetting.GetApplicationSettingInstance().CurrentDevice;
 
             var oProfileListFromSDK = profileControllerClient.GetProfilesByDeviceHandle(((Device)device).Handle);
-            var selectedProfileGetter = profileControllerClient.GetActiveProfileByDeviceHandle(((Device)device).Handle);
+            var activeProfile = profileControllerClient.GetActiveProfileByDeviceHandle(((Device)device).Handle);
 
             foreach (var profile in oProfileListFromSDK)
             {
@@ -325,7 +325,7 @@ namespace Ixtelin.Synapse3.NoraViewModel
             GetProfileList = new ObservableCollection<NoraProfileModel>(GetProfileList.OrderBy(t => t.ProfileNameLocal));
             // FirstOrDefault gives null when the active profile id is not in the list, which is
             // why ActiveProfile is only updated under the null check.
-            SelectedProfile = GetProfileList.FirstOrDefault(t => t.DeviceProfile.ProfileId == selectedProfileGetter.ProfileId);
+            SelectedProfile = GetProfileList.FirstOrDefault(t => t.DeviceProfile.ProfileId == activeProfile.ProfileId);
             if (SelectedProfile != null)
             {
                 ApplicationSetting._instance.ActiveProfile = SelectedProfile.DeviceProfile;
@@ -343,7 +343,7 @@ namespace Ixtelin.Synapse3.NoraViewModel
                 var device = ApplicationSetting.GetApplicationSettingInstance().CurrentDevice;
 
                 var oProfileListFromSDK = profileControllerClient.GetProfilesByDeviceHandle(((Device)device).Handle);
-                Profile selectedProfileGetter = profileControllerClient.GetActiveProfileByDeviceHandle(((Device)device).Handle);
+                Profile activeProfile = profileControllerClient.GetActiveProfileByDeviceHandle(((Device)device).Handle);
 
                 // Except compares Profile objects with their own equality, and ToList takes a
                 // snapshot so adding to GetProfileList does not change the sequence being
@@ -357,7 +357,7 @@ namespace Ixtelin.Synapse3.NoraViewModel
                 GetProfileList = new ObservableCollection<NoraProfileModel>(GetProfileList.OrderBy(t => t.ProfileNameLocal));
                 // Runs after loading, so this assignment also calls SelectedProfileChanged and
                 // sends the active profile back to the device.
-                SelectedProfile = GetProfileList.FirstOrDefault(t => t.DeviceProfile.ProfileId == selectedProfileGetter.ProfileId);
+                SelectedProfile = GetProfileList.FirstOrDefault(t => t.DeviceProfile.ProfileId == activeProfile.ProfileId);
                 if (SelectedProfile != null)
                 {
                     ApplicationSetting._instance.ActiveProfile = SelectedProfile.DeviceProfile;
@@ -398,12 +398,12 @@ namespace Ixtelin.Synapse3.NoraViewModel
                 return;
             }
 
-            var x = new NoraProfileModel(newProfile);
-            GetProfileList.Add(x);
+            var newProfileModel = new NoraProfileModel(newProfile);
+            GetProfileList.Add(newProfileModel);
             GetProfileList = new ObservableCollection<NoraProfileModel>(GetProfileList.OrderBy(t => t.ProfileNameLocal));
             // Setting the selection after the list is rebuilt makes the new profile active on the
             // device through SelectedProfileChanged.
-            SelectedProfile = x;
+            SelectedProfile = newProfileModel;
         }
 
         private void DeleteProfile(object obj)
@@ -452,10 +452,10 @@ namespace Ixtelin.Synapse3.NoraViewModel
                 return;
             }
 
-            var x = new NoraProfileModel(duplicateProfile);
-            GetProfileList.Add(x);
+            var duplicateProfileModel = new NoraProfileModel(duplicateProfile);
+            GetProfileList.Add(duplicateProfileModel);
             GetProfileList = new ObservableCollection<NoraProfileModel>(GetProfileList.OrderBy(t => t.ProfileNameLocal));
-            SelectedProfile = x;
+            SelectedProfile = duplicateProfileModel;
         }
 
         private void RenameProfile(object obj)
@@ -514,7 +514,7 @@ namespace Ixtelin.Synapse3.NoraViewModel
             });
         }
 
-        private void Dec_OnEventResetOnboardMemChanged(Device device, bool success)
+        private void DeviceEventsClient_OnEventResetOnboardMemChanged(Device device, bool success)
         {
             // Only a reset on the product currently shown reloads the profiles.
             if (device.Product_ID == ((Device)ApplicationSetting.GetApplicationSettingInstance().CurrentDevice).Product_ID)
@@ -535,7 +535,7 @@ namespace Ixtelin.Synapse3.NoraViewModel
             // Detaching from the shared event source lets this instance be collected and stops
             // handlers from running after the view is gone.
             deviceEventsClient.OnProfileChanged -= DeviceEventsClient_OnProfileChanged;
-            deviceEventsClient.OnEventResetOnboardMemChanged -= Dec_OnEventResetOnboardMemChanged;
+            deviceEventsClient.OnEventResetOnboardMemChanged -= DeviceEventsClient_OnEventResetOnboardMemChanged;
 
             profileControllerClient?.Dispose();
             // Set to null after disposal, so any profile operation run after unloading throws.
