@@ -11,7 +11,6 @@ using System.Windows.Controls;
 using Ixtelin.Synapse3.VolumeControlViewModel;
 using Ixtelin.Synapse3.AudioPropertiesControlViewModel;
 using Ixtelin.Synapse3.AudioPropertiesViewModel;
-using BrightnessViewModel = Ixtelin.Synapse3.Model.BrightnessModel;
 using Ixtelin.Synapse3.Model;
 
 namespace Ixtelin.Synapse3.NoraViewModel
@@ -25,7 +24,7 @@ namespace Ixtelin.Synapse3.NoraViewModel
         private VolumeControlVM volumeDataContext;
         private AudioPropertiesControlVM audioPropertiesDataContext;
         private SurroundSoundMessageVM surroundSoundMessageDataContext;
-        private BrightnessViewModel brightnessDataContext;
+        private BrightnessModel brightnessDataContext;
         private LightingModel lightingDataContext;
         private NoraModel model;
         private NoraProfileModel selectedProfile;
@@ -71,17 +70,17 @@ namespace Ixtelin.Synapse3.NoraViewModel
             set { surroundSoundMessageDataContext = value; OnPropertyChanged<SurroundSoundMessageVM>("SurroundSoundMessageDataContext"); }
         }
 
-        public BrightnessViewModel BrightnessDataContext
+        public BrightnessModel BrightnessDataContext
         {
             get
             {
                 if (brightnessDataContext == null)
                 {
-                    brightnessDataContext = new BrightnessViewModel();
+                    brightnessDataContext = new BrightnessModel();
                 }
                 return brightnessDataContext;
             }
-            set { brightnessDataContext = value; OnPropertyChanged<BrightnessViewModel>("BrightnessDataContext"); }
+            set { brightnessDataContext = value; OnPropertyChanged<BrightnessModel>("BrightnessDataContext"); }
         }
 
         public LightingModel LightingDataContext
@@ -294,7 +293,7 @@ namespace Ixtelin.Synapse3.NoraViewModel
             // only matter if a null was assigned through the setter.
             if (BrightnessDataContext == null)
             {
-                BrightnessDataContext = new BrightnessViewModel();
+                BrightnessDataContext = new BrightnessModel();
             }
 
             if (LightingDataContext == null)
