@@ -315,8 +315,7 @@ namespace Ixtelin.Synapse3.NoraViewModel
 
             foreach (var profile in oProfileListFromSDK)
             {
-                var x = new NoraProfileModel(profile);
-                GetProfileList.Add(x);
+                GetProfileList.Add(new NoraProfileModel(profile));
             }
             // The collection is replaced, not sorted in place, so bindings see one property change
             // for GetProfileList. For example, names "Gaming", "Default", "Music" end up ordered
@@ -349,8 +348,7 @@ namespace Ixtelin.Synapse3.NoraViewModel
                 // enumerated.
                 foreach (var profile in oProfileListFromSDK.Except(GetProfileList.Select(x => x.DeviceProfile)).ToList())
                 {
-                    var x = new NoraProfileModel(profile);
-                    GetProfileList.Add(x);
+                    GetProfileList.Add(new NoraProfileModel(profile));
                 }
 
                 GetProfileList = new ObservableCollection<NoraProfileModel>(GetProfileList.OrderBy(t => t.ProfileNameLocal));
@@ -376,12 +374,7 @@ namespace Ixtelin.Synapse3.NoraViewModel
             }
 
             ApplicationSetting._instance.ActiveProfile = SelectedProfile.DeviceProfile;
-            Profile oPassProfile = new Profile();
-            oPassProfile.Device = UtilityFunctions.ConvertDevice(ApplicationSetting.GetApplicationSettingInstance().CurrentDevice);
-            // This replaces the profile built above, so the device set on the new Profile is not
-            // what gets sent; Set receives the selected profile itself.
-            oPassProfile = SelectedProfile.DeviceProfile;
-            profileControllerClient.Set(oPassProfile);
+            profileControllerClient.Set(SelectedProfile.DeviceProfile);
             LoadControlsForSelectedTab();
         }
 
@@ -440,12 +433,11 @@ namespace Ixtelin.Synapse3.NoraViewModel
                 return;
             }
             var duplicateProfile = profileControllerClient.Duplicate(profileToBeDuplicated);
-            bool success;
             if (duplicateProfile == null)
                 return;
             // The copy is made active on the device before it is added to the list; if that fails
             // the list is left unchanged.
-            success = profileControllerClient.Set(duplicateProfile);
+            bool success = profileControllerClient.Set(duplicateProfile);
             if (!success)
             {
                 return;
@@ -484,7 +476,7 @@ namespace Ixtelin.Synapse3.NoraViewModel
                 profileToBeRenamed.ProfileNameLocal = oldName;
                 return;
             }
-            GetProfileList = new ObservableCollection<NoraProfileModel>(GetProfileList.OrderBy(o => o.ProfileNameLocal).ToList());
+            GetProfileList = new ObservableCollection<NoraProfileModel>(GetProfileList.OrderBy(o => o.ProfileNameLocal));
             // After the list is re-sorted the renamed entry is found again by id, since its
             // position may have moved.
             SelectedProfile = GetProfileList.FirstOrDefault(t => t.DeviceProfile.ProfileId == profileToBeRenamed.DeviceProfile.ProfileId);
